@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
 using System.Collections.Generic;
-using AudioBaseService;
 namespace TaldaNix
 {
     public partial class RecordMixerWindow : Window
