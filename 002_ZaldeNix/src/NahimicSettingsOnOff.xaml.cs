@@ -81,8 +81,8 @@ namespace ZaldeNix
                 PART_NSCheckbox.Checked += NSCheckbox_Checked;
                 PART_NSCheckbox.Unchecked += NSCheckbox_Unchecked;
 
-                // Handle content value, used for label
-                PART_NSCheckbox.Content = this.Content;
+                // The checkbox is this control's content, so its text comes from Label
+                PART_NSCheckbox.Content = Label;
                 // State is set only after the read succeeds. On a COMException it keeps its
                 // previous value.
                 State = value;

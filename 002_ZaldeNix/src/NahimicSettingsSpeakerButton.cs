@@ -32,15 +32,46 @@ namespace ZaldeNix
             // above then miss left clicks.
             this.AddHandler(MouseLeftButtonDownEvent, new MouseButtonEventHandler(this.SpeakerMouseDown),true);
             this.AddHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler(this.SpeakerMouseUp), true);
+            this.MouseMove += (sender, e) => this.hasMoved |= this.IsDragging;
         }
 
+        /// <summary>
+        /// Ends the drag of a speaker that was moved; any other release plays its test sound.
+        /// </summary>
         private void SpeakerMouseUp(object sender, MouseButtonEventArgs e)
         {
+            if (this.Speaker == null)
+            {
+                return;
+            }
+            bool bWasMoved = this.IsDragging && this.hasMoved;
+            if (this.IsDragging)
+            {
+                this.IsDragging = false;
+                this.ReleaseMouseCapture();
+                this.Speaker.StopLoopAudio();
+            }
+            if (!bWasMoved)
+            {
+                this.Speaker.Play();
+            }
         }
 
+        /// <summary>
+        /// A press on a movable speaker starts a drag: its parent moves it while IsDragging is set.
+        /// </summary>
         private void SpeakerMouseDown(object sender, MouseButtonEventArgs e)
         {
+            if (this.Speaker != null && this.IsMovable && !this.IsDragging)
+            {
+                this.IsDragging = true;
+                this.hasMoved = false;
+                this.CaptureMouse();
+                this.Speaker.StartLoopAudio();
+            }
         }
+
+        private bool hasMoved;
         
         public bool IsDragging { get; set; }
         public bool IsMovable { get; set; }

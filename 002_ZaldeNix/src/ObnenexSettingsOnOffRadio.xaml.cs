@@ -105,7 +105,7 @@ namespace ZaldeNix
         PART_NSRadio.IsChecked = bValue && !IsOffButton || !bValue && IsOffButton;
         PART_NSRadio.Checked += NSRadioButton_Checked;
         PART_NSRadio.Unchecked += NSRadioButton_Unchecked;
-        PART_NSRadio.Content = Content;
+        PART_NSRadio.Content = Label;
         State = bValue;
         s_ObnenexSettings.SerializeOnWrite(true);
 

@@ -33,7 +33,14 @@ namespace NahimicSettingsIPCLib
         NAHIMIC_SETTING_LONG_JACK_SIDEL_MAPPING,
         NAHIMIC_SETTING_LONG_JACK_SIDER_MAPPING,
         NAHIMIC_SETTING_BOOL_ENABLE_BEAMFORMING,
-        NAHIMIC_SETTING_BOOL_ENABLE_EDGE_NOISE_CLEANING
+        NAHIMIC_SETTING_BOOL_ENABLE_EDGE_NOISE_CLEANING,
+        NS_SPEAKER_ANGLE_FRONT_LEFT,
+        NS_SPEAKER_ANGLE_FRONT_RIGHT,
+        NS_SPEAKER_ANGLE_CENTER,
+        NS_SPEAKER_ANGLE_SIDE_LEFT,
+        NS_SPEAKER_ANGLE_SIDE_RIGHT,
+        NS_SPEAKER_ANGLE_REAR_LEFT,
+        NS_SPEAKER_ANGLE_REAR_RIGHT
     }
 
     public enum EEQBand
@@ -102,6 +109,11 @@ namespace NahimicSettingsIPCLib
         INahimicSettingsCOMCtrlC_res GetOutputDeviceNames(ref BShortStringArray names);
         INahimicSettingsCOMCtrlC_res GetOutputDeviceId(out int id);
         INahimicSettingsCOMCtrlC_res GetVUMeterEnergy(ENahimicSetting eSetting, out float value);
+        INahimicSettingsCOMCtrlC_res GetUserPresetCount(out int count);
+        INahimicSettingsCOMCtrlC_res GetUserPresetName(int id, out string name);
+        INahimicSettingsCOMCtrlC_res GetCurrentUserPresetId(out int id);
+        INahimicSettingsCOMCtrlC_res LoadUserPreset(int id);
+        INahimicSettingsCOMCtrlC_res SaveUserPreset(int id);
     }
 
     /// <summary>
@@ -110,8 +122,33 @@ namespace NahimicSettingsIPCLib
     /// </summary>
     public class NahimicSettingsCOMCtrlClass : NahimicSettingsCOMCtrl
     {
+        /// <summary>
+        /// Speaker angles are in degrees from the front, clockwise: default, minimum, maximum.
+        /// </summary>
         internal static readonly SettingsStore<ENahimicSetting> Store = new SettingsStore<ENahimicSetting>(
-            new Dictionary<ENahimicSetting, float[]>());
+            new Dictionary<ENahimicSetting, float[]>
+            {
+                { ENahimicSetting.NS_SPEAKER_ANGLE_FRONT_LEFT, new float[] { -30f, -45f, -15f } },
+                { ENahimicSetting.NS_SPEAKER_ANGLE_FRONT_RIGHT, new float[] { 30f, 15f, 45f } },
+                { ENahimicSetting.NS_SPEAKER_ANGLE_CENTER, new float[] { 0f, 0f, 0f } },
+                { ENahimicSetting.NS_SPEAKER_ANGLE_SIDE_LEFT, new float[] { -90f, -110f, -60f } },
+                { ENahimicSetting.NS_SPEAKER_ANGLE_SIDE_RIGHT, new float[] { 90f, 60f, 110f } },
+                { ENahimicSetting.NS_SPEAKER_ANGLE_REAR_LEFT, new float[] { -150f, -170f, -120f } },
+                { ENahimicSetting.NS_SPEAKER_ANGLE_REAR_RIGHT, new float[] { 150f, 120f, 170f } }
+            });
+
+        /// <summary>
+        /// The user presets, the first being the default one; each is a snapshot of the settings.
+        /// </summary>
+        private static readonly string[] s_PresetNames = { "Default", "Game", "Movie", "Music" };
+        private static readonly Dictionary<ENahimicSetting, object>[] s_Presets =
+        {
+            new Dictionary<ENahimicSetting, object>(),
+            new Dictionary<ENahimicSetting, object>(),
+            new Dictionary<ENahimicSetting, object>(),
+            new Dictionary<ENahimicSetting, object>()
+        };
+        private static int s_CurrentPresetId;
 
         private static readonly float[] s_EQGains = new float[10];
         private static readonly string[] s_DeviceCodeNames = { "Speakers", "Headphones" };
@@ -257,6 +294,40 @@ namespace NahimicSettingsIPCLib
         public INahimicSettingsCOMCtrlC_res GetVUMeterEnergy(ENahimicSetting eSetting, out float value)
         {
             value = Store.GetVUMeterEnergy(eSetting);
+            return INahimicSettingsCOMCtrlC_res.C_OK;
+        }
+
+        public INahimicSettingsCOMCtrlC_res GetUserPresetCount(out int count)
+        {
+            count = s_Presets.Length;
+            return INahimicSettingsCOMCtrlC_res.C_OK;
+        }
+
+        public INahimicSettingsCOMCtrlC_res GetUserPresetName(int id, out string name)
+        {
+            name = s_PresetNames[id];
+            return INahimicSettingsCOMCtrlC_res.C_OK;
+        }
+
+        public INahimicSettingsCOMCtrlC_res GetCurrentUserPresetId(out int id)
+        {
+            id = s_CurrentPresetId;
+            return INahimicSettingsCOMCtrlC_res.C_OK;
+        }
+
+        /// <summary>
+        /// Puts the preset's settings in place; every setting that changes is notified.
+        /// </summary>
+        public INahimicSettingsCOMCtrlC_res LoadUserPreset(int id)
+        {
+            s_CurrentPresetId = id;
+            Store.Restore(s_Presets[id]);
+            return INahimicSettingsCOMCtrlC_res.C_OK;
+        }
+
+        public INahimicSettingsCOMCtrlC_res SaveUserPreset(int id)
+        {
+            s_Presets[id] = Store.Snapshot();
             return INahimicSettingsCOMCtrlC_res.C_OK;
         }
     }
