@@ -106,6 +106,15 @@ namespace TaldaNix
             BeamFormingPlugin.Visibility = Visibility.Collapsed;
             DolbyPlugin.Visibility = Visibility.Collapsed;
             Initialize();
+
+            // Started in jack mode for a plugged jack: its dialog opens once.
+            if (App.PushJackDetectionWindow && App.JackPlugged)
+            {
+                App.PushJackDetectionWindow = false;
+                JackManager jackManager = new JackManager(this, App.JackId);
+                jackManager.Owner = this;
+                jackManager.Show();
+            }
         }
 
         private void Window_Unloaded(object sender, RoutedEventArgs e)
@@ -559,6 +568,10 @@ namespace TaldaNix
                     _bAudioConfigBlind = false;
                     PlaybackVolumeSlider.MMDeviceID = renderDevice.ID;
                     PlaybackMuteCheckbox.MMDeviceID = renderDevice.ID;
+                    if (null != basicPanelBorderUC)
+                    {
+                        basicPanelBorderUC.SetMMdeviceID(renderDevice.ID);
+                    }
                 }
             }
             else
@@ -667,7 +680,10 @@ namespace TaldaNix
             // capture device is a microphone.
             bSupportBeamForming = null != selectedAudioDevice && selectedAudioDevice.Type == EAudioDeviceType.Microphone;
             bool _bEnable = true;
-            advPanelBorderUC.EnableMICEffect(_bEnable);
+            if (null != advPanelBorderUC)
+            {
+                advPanelBorderUC.EnableMICEffect(_bEnable);
+            }
         }
 
         private void RenderDeviceContextMenu_Opened(object sender, EventArgs e)
@@ -1239,7 +1255,10 @@ namespace TaldaNix
 
         private void UserPresetControl_PresetLoaded(object sender, NahimicSettingsUserPresets.PresetEventArgs e)
         {
-            advPanelBorderUC.UpdateReverbSelection();
+            if (null != advPanelBorderUC)
+            {
+                advPanelBorderUC.UpdateReverbSelection();
+            }
         }
 
         private void UserPresetControl_PresetSaved(object sender, NahimicSettingsUserPresets.PresetEventArgs e)

@@ -40,7 +40,28 @@ namespace NahimicSettingsIPCLib
         NS_SPEAKER_ANGLE_SIDE_LEFT,
         NS_SPEAKER_ANGLE_SIDE_RIGHT,
         NS_SPEAKER_ANGLE_REAR_LEFT,
-        NS_SPEAKER_ANGLE_REAR_RIGHT
+        NS_SPEAKER_ANGLE_REAR_RIGHT,
+        EQState,
+        BassBoostState,
+        NoiseGateState,
+        VirtualSurroundState,
+        ReverbState,
+        RoomCorrState,
+        RoomFL,
+        RoomFR,
+        RoomFC,
+        RoomRL,
+        RoomRR,
+        RoomSL,
+        RoomSR,
+        GainDBSideLeft,
+        GainDBRearLeft,
+        GainDBFrontLeft,
+        GainDBCenter,
+        GainDBSubwoofer,
+        GainDBFrontRight,
+        GainDBRearRight,
+        GainDBSideRight
     }
 
     public enum EEQBand
@@ -123,7 +144,8 @@ namespace NahimicSettingsIPCLib
     public class NahimicSettingsCOMCtrlClass : NahimicSettingsCOMCtrl
     {
         /// <summary>
-        /// Speaker angles are in degrees from the front, clockwise: default, minimum, maximum.
+        /// Default, minimum and maximum: speaker angles in degrees from the front, clockwise, and
+        /// channel gains in dB. Other float settings range from 0 to 1.
         /// </summary>
         internal static readonly SettingsStore<ENahimicSetting> Store = new SettingsStore<ENahimicSetting>(
             new Dictionary<ENahimicSetting, float[]>
@@ -134,7 +156,15 @@ namespace NahimicSettingsIPCLib
                 { ENahimicSetting.NS_SPEAKER_ANGLE_SIDE_LEFT, new float[] { -90f, -110f, -60f } },
                 { ENahimicSetting.NS_SPEAKER_ANGLE_SIDE_RIGHT, new float[] { 90f, 60f, 110f } },
                 { ENahimicSetting.NS_SPEAKER_ANGLE_REAR_LEFT, new float[] { -150f, -170f, -120f } },
-                { ENahimicSetting.NS_SPEAKER_ANGLE_REAR_RIGHT, new float[] { 150f, 120f, 170f } }
+                { ENahimicSetting.NS_SPEAKER_ANGLE_REAR_RIGHT, new float[] { 150f, 120f, 170f } },
+                { ENahimicSetting.GainDBSideLeft, new float[] { 0f, -12f, 12f } },
+                { ENahimicSetting.GainDBRearLeft, new float[] { 0f, -12f, 12f } },
+                { ENahimicSetting.GainDBFrontLeft, new float[] { 0f, -12f, 12f } },
+                { ENahimicSetting.GainDBCenter, new float[] { 0f, -12f, 12f } },
+                { ENahimicSetting.GainDBSubwoofer, new float[] { 0f, -12f, 12f } },
+                { ENahimicSetting.GainDBFrontRight, new float[] { 0f, -12f, 12f } },
+                { ENahimicSetting.GainDBRearRight, new float[] { 0f, -12f, 12f } },
+                { ENahimicSetting.GainDBSideRight, new float[] { 0f, -12f, 12f } }
             });
 
         /// <summary>
