@@ -1,3 +1,4 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -32,7 +33,7 @@ namespace ZaldeNix
             // above then miss left clicks.
             this.AddHandler(MouseLeftButtonDownEvent, new MouseButtonEventHandler(this.SpeakerMouseDown),true);
             this.AddHandler(MouseLeftButtonUpEvent, new MouseButtonEventHandler(this.SpeakerMouseUp), true);
-            this.MouseMove += (sender, e) => this.hasMoved |= this.IsDragging;
+            this.MouseMove += this.SpeakerMouseMove;
         }
 
         /// <summary>
@@ -66,12 +67,25 @@ namespace ZaldeNix
             {
                 this.IsDragging = true;
                 this.hasMoved = false;
+                this.pressPoint = e.GetPosition(this.Parent as IInputElement);
                 this.CaptureMouse();
                 this.Speaker.StartLoopAudio();
             }
         }
 
+        /// <summary>
+        /// A drag counts as a move once the mouse leaves the system's drag distance around the
+        /// press.
+        /// </summary>
+        private void SpeakerMouseMove(object sender, MouseEventArgs e)
+        {
+            Vector distance = e.GetPosition(this.Parent as IInputElement) - this.pressPoint;
+            this.hasMoved |= this.IsDragging && (Math.Abs(distance.X) > SystemParameters.MinimumHorizontalDragDistance
+                || Math.Abs(distance.Y) > SystemParameters.MinimumVerticalDragDistance);
+        }
+
         private bool hasMoved;
+        private Point pressPoint;
         
         public bool IsDragging { get; set; }
         public bool IsMovable { get; set; }
