@@ -95,7 +95,7 @@ namespace TaldaNix
             // The basic panel is created once and reused if Loaded runs again.
             if (null == basicPanelBorderUC)
             {
-                basicPanelBorderUC = new BasicPanelBorderUC();
+                basicPanelBorderUC = advPanelBorderUC = new AdvPanelBorderUC();
                 RightPanelGrid.Children.Add(basicPanelBorderUC);
             }
             SonicMapperPlugin.Visibility = Visibility.Visible;
@@ -646,6 +646,7 @@ namespace TaldaNix
                     RenderDeviceListBox.SelectedItem = null;
                 }
             }
+            UpdateAudioDeviceData(DataFlow.Render);
             if (null != advPanelBorderUC)
             {
                 // Enhancement and tuning are off for S/PDIF outputs and while Dolby is on.

@@ -83,6 +83,10 @@ namespace ZaldeNix
             button.Content = label;
             button.Speaker = speaker;
             button.IsMovable = speaker.NSMinimumAngle != speaker.NSMaximumAngle;
+            if (button.IsMovable)
+            {
+                speaker.NSLoopedAudioFile = "Resources\\Sounds\\SpeakerLoop.wav";
+            }
             button.MouseMove += SpeakerButton_MouseMove;
             speaker.NSSpeakerButton = button;
 
@@ -138,7 +142,13 @@ namespace ZaldeNix
             NSSpeaker speaker = button.Speaker;
             Point position = e.GetPosition(PART_Canvas);
             double angle = Math.Atan2(position.X - PART_Canvas.Width / 2, PART_Canvas.Height / 2 - position.Y);
-            angle = Math.Max(speaker.NSMinimumAngle, Math.Min(speaker.NSMaximumAngle, angle));
+            // An angle outside the range goes to the nearer end, measured around the circle.
+            if (angle < speaker.NSMinimumAngle || angle > speaker.NSMaximumAngle)
+            {
+                double toMinimum = (speaker.NSMinimumAngle - angle + 2 * Math.PI) % (2 * Math.PI);
+                double fromMaximum = (angle - speaker.NSMaximumAngle + 2 * Math.PI) % (2 * Math.PI);
+                angle = toMinimum < fromMaximum ? speaker.NSMinimumAngle : speaker.NSMaximumAngle;
+            }
             PlaceSpeaker(speaker, angle);
             speaker.SetSpeakerAngleSetting(angle);
         }

@@ -238,9 +238,14 @@ namespace NahimicSettingsIPCLib
             return INahimicSettingsCOMCtrlC_res.C_OK;
         }
 
+        /// <summary>
+        /// The VAD output device id is read under another name, which is told of the change too.
+        /// </summary>
         public INahimicSettingsCOMCtrlC_res SetLongSetting(ENahimicSetting eSetting, int value)
         {
             Store.Set(eSetting, value);
+            if (eSetting == ENahimicSetting.VADSetOutputDeviceId)
+                Store.Set(ENahimicSetting.VADGetVADOutputDeviceId, value);
             return INahimicSettingsCOMCtrlC_res.C_OK;
         }
 
