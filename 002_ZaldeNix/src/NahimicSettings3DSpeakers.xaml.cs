@@ -77,16 +77,14 @@ namespace ZaldeNix
             speaker.NSAudioChannelSetting = setting;
             speaker.NSAudioMask = mask;
             speaker.NSAudioFile = "Resources\\Sounds\\" + soundName + ".wav";
+            // Played only while a movable speaker is dragged; the speaker button starts it.
+            speaker.NSLoopedAudioFile = "Resources\\Sounds\\SpeakerLoop.wav";
             speaker.MMDeviceId = MMDeviceID;
 
             NahimicSettingsSpeakerButton button = new NahimicSettingsSpeakerButton();
             button.Content = label;
             button.Speaker = speaker;
             button.IsMovable = speaker.NSMinimumAngle != speaker.NSMaximumAngle;
-            if (button.IsMovable)
-            {
-                speaker.NSLoopedAudioFile = "Resources\\Sounds\\SpeakerLoop.wav";
-            }
             button.MouseMove += SpeakerButton_MouseMove;
             speaker.NSSpeakerButton = button;
 
