@@ -63,6 +63,10 @@ namespace TaldaNix
                     _settingLow = ENahimicSetting.NAHIMIC_SETTING_LONG_JACK_SIDEL_MAPPING;
                     _settingHigh = ENahimicSetting.NAHIMIC_SETTING_LONG_JACK_SIDER_MAPPING;
                     break;
+                default: // no channel pair to remap
+                    man.UninitializeWinJackInfo();
+                    this.Close();
+                    return;
             }
 
             man.UninitializeWinJackInfo();
@@ -112,6 +116,11 @@ namespace TaldaNix
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)
         {
+            // The list writes each choice at once, so Cancel puts back the values read at load.
+            NahimicSettingsBaseControl.UseNahimicSettings();
+            NahimicSettingsBaseControl.s_NahimicSettings.SetLongSetting(_settingLow, _settingLowValue);
+            NahimicSettingsBaseControl.s_NahimicSettings.SetLongSetting(_settingHigh, _settingHighValue);
+            NahimicSettingsBaseControl.ReleaseNahimicSettings();
             Close();
         }
 
@@ -133,6 +142,7 @@ namespace TaldaNix
             else
             {
                 float dim = Math.Abs(otherColor.GetHue() - color.GetHue());
+                dim = Math.Min(dim, 360 - dim);
                 if (dim < 25)
                 {
                     return true;

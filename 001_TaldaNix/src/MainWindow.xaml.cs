@@ -502,7 +502,7 @@ namespace TaldaNix
                 AudioDevice renderDevice = (AudioDevice)RenderDeviceListBox.SelectedItem;
                 // Must be raised before the SelectedItem assignments below, because each of them
                 // fires AudioConfig_SelectionChanged.
-                _bAudioConfigBlind = true;
+                _bAudioConfigBlind = null != renderDevice;
                 if (null != renderDevice)
                 {
 
@@ -677,10 +677,10 @@ namespace TaldaNix
             }
             UpdateAudioDeviceData(DataFlow.Capture);
 
-            // Read by BeamFormingCheckBox_Unchecked: mic effects come back only when the selected
-            // capture device is a microphone.
+            // Read here and by BeamFormingCheckBox_Unchecked: mic effects are on only when the
+            // selected capture device is a microphone and beam forming is off.
             bSupportBeamForming = null != selectedAudioDevice && selectedAudioDevice.Type == EAudioDeviceType.Microphone;
-            bool _bEnable = true;
+            bool _bEnable = bSupportBeamForming && true != BeamFormingCheckBox.IsChecked;
             if (null != advPanelBorderUC)
             {
                 advPanelBorderUC.EnableMICEffect(_bEnable);
@@ -700,7 +700,7 @@ namespace TaldaNix
             MenuItemOutputMediumImpedance.Visibility = Visibility.Collapsed;
             MenuItemOutputHighImpedance.Visibility = Visibility.Collapsed;
 
-            if (selectedAudioDevice.State == DeviceState.Active)
+            if (null != selectedAudioDevice && selectedAudioDevice.State == DeviceState.Active)
             {
                 MenuItemOutputDefaultDevice.IsEnabled = true;
                 if (selectedAudioDevice.Type == EAudioDeviceType.Headphones)
@@ -751,7 +751,7 @@ namespace TaldaNix
 
             AudioDevice selectedAudioDevice = (AudioDevice)CaptureDeviceListBox.SelectedItem;
 
-            if (selectedAudioDevice.State == DeviceState.Active)
+            if (null != selectedAudioDevice && selectedAudioDevice.State == DeviceState.Active)
             {
                 MenuItemInputDefaultDevice.IsEnabled = true;
             }
@@ -1305,6 +1305,8 @@ namespace TaldaNix
                 try
                 {
                     _micLoopback.Init();
+                    _micLoopback.LoopbackStopped -= _micLoopback_LoopbackStopped;
+                    _micLoopback.LoppbackStarted -= _micLoopback_LoppbackStarted;
                     _micLoopback.LoopbackStopped += _micLoopback_LoopbackStopped;
                     _micLoopback.LoppbackStarted += _micLoopback_LoppbackStarted;
 

@@ -51,12 +51,20 @@ namespace TaldaNix
 
             fileName = GetLeftFileName();
             leftData = parseReverbFile(fileName);
+            if (null == leftData)
+            {
+                return;
+            }
             ByteSafeArray sLeftFilter = new ByteSafeArray();
             sLeftFilter.aByteArray = leftData;
             sLeftFilter.nCount = leftData.Length;
 
             fileName = GetRightFileName();
             rightData = parseReverbFile(fileName);
+            if (null == rightData)
+            {
+                return;
+            }
             ByteSafeArray sRightFilter = new ByteSafeArray();
             sRightFilter.aByteArray = rightData;
             sRightFilter.nCount = rightData.Length;
