@@ -181,6 +181,7 @@ namespace ZaldeNix
                     audioPlayer.Dispose();
                     audioPlayer = new NahimicAudioPlayer();
                     audioPlayer.IsLooped = true;
+                    audioPlayer.SetMMDevice(MMDeviceId);
                     audioPlayer.Load(NSLoopedAudioFile);
                     audioPlayer.AudioStopped += NahimicAudioPlayer_AudioStopped;
                     bool audPlay = audioPlayer.Play();

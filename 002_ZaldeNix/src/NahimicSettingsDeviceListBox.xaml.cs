@@ -38,6 +38,8 @@ namespace ZaldeNix
         {
             try
             {
+                // Unloaded drops the part, so a reload takes it back from the XAML.
+                PART_NSListBox = PART_NSListBox ?? (ListBox)FindName("PART_NSListBox");
                 SubscribeToNSetting();
                 s_Instances++;
                 // Only the first loaded instance creates the list. Later instances bind to the
@@ -47,6 +49,8 @@ namespace ZaldeNix
                     s_NahimicSettingsDevices = new NahimicSettingsDevicesList();
                 }
                 PART_NSListBox.ItemsSource = s_NahimicSettingsDevices;
+                // The XAML wires the handler too; it is removed first so it runs once.
+                PART_NSListBox.SelectionChanged -= NSListBox_SelectionChanged;
                 PART_NSListBox.SelectionChanged += NSListBox_SelectionChanged;
             }
             catch (COMException CE)

@@ -69,15 +69,22 @@ namespace ZaldeNix
         {
             try
             {
+                // Unloaded drops the part, so a reload takes it back from the XAML.
+                PART_NSCheckbox = PART_NSCheckbox ?? (CheckBox)FindName("PART_NSCheckbox");
                 SubscribeToNSetting();
 
-                // Get current value
+                // Get current value, through the same getter as Notify
                 bool value = false;
-                INahimicSettingsCOMCtrlC_res IPCRes = s_NahimicSettings.GetBoolSetting(NSetting, out value);
+                INahimicSettingsCOMCtrlC_res IPCRes = NSetting == ENahimicSetting.VADSetVADAsDefaultDevice
+                    ? s_NahimicSettings.GetVADAsDefaultDevice(out value)
+                    : s_NahimicSettings.GetBoolSetting(NSetting, out value);
                 // The XAML already wires Checked and Unchecked, so a true value here raises
                 // NSCheckbox_Checked and is written back to the service.
                 PART_NSCheckbox.IsChecked = value;
 
+                // Removed first so that each handler runs once per change.
+                PART_NSCheckbox.Checked -= NSCheckbox_Checked;
+                PART_NSCheckbox.Unchecked -= NSCheckbox_Unchecked;
                 PART_NSCheckbox.Checked += NSCheckbox_Checked;
                 PART_NSCheckbox.Unchecked += NSCheckbox_Unchecked;
 

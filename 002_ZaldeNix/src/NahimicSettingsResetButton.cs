@@ -41,8 +41,8 @@ namespace ZaldeNix
             try
             {
                 // Must run before any access to s_NahimicSettings; it is paired with the
-                // ReleaseNahimicSettings call below, which is only reached when no COMException is
-                // thrown.
+                // ReleaseNahimicSettings call below, or with the one in the catch when a
+                // COMException is thrown.
                 NahimicSettingsBaseControl.UseNahimicSettings();
 
                 float defValue, minValue, maxValue;
@@ -65,6 +65,7 @@ namespace ZaldeNix
                 // A single unsupported setting throws and aborts the loop, so entries after it are
                 // not reset.
                 Console.Out.WriteLine("Error ! Not supported settings: " + ex.Message);
+                NahimicSettingsBaseControl.ReleaseNahimicSettings();
             }
         }       
     }

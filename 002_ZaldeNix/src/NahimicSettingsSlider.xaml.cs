@@ -32,6 +32,9 @@ namespace ZaldeNix
 
         public event EventHandler ValueChanged;
 
+        // Set while Notify's animation moves the slider, whose values are not written back.
+        private bool IsAnimating;
+
         public NahimicSettingsSlider()
         {
             InitializeComponent();
@@ -109,7 +112,10 @@ namespace ZaldeNix
                 double dValue = Scale(slider.Value, slider.Minimum, slider.Maximum, SettingsMinimum, SettingsMaximum);
 
                 // The write is narrowed to float, the type the service takes.
-                s_NahimicSettings.SetFloatSetting(NSetting, (float)dValue);
+                if (!IsAnimating)
+                {
+                    s_NahimicSettings.SetFloatSetting(NSetting, (float)dValue);
+                }
 
                 if (ValueChanged != null)
                 {
@@ -148,16 +154,18 @@ namespace ZaldeNix
                 Animation.From = PART_NSSlider.Value;
                 Animation.To = dscaled;
                 Animation.Duration = new Duration(TimeSpan.FromMilliseconds(80));
+                Animation.FillBehavior = FillBehavior.Stop;
                 Animation.Completed += (a, b) =>
                 {
-                    IsBlind = false;
+                    IsBlind = IsAnimating = false;
                 };
 
-                // Each animation frame changes Slider.Value and raises NSSlider_ValueChanged, so
-                // intermediate values are also written to the service.
+                // Each animation frame changes Slider.Value and raises NSSlider_ValueChanged,
+                // which writes nothing back while IsAnimating is set.
+                IsAnimating = true;
                 PART_NSSlider.BeginAnimation(Slider.ValueProperty, Animation);
-                // While the animation holds the property this local value is hidden. It equals the
-                // animation's To, so the end position is the same either way.
+                // While the animation runs this local value is hidden. It equals the animation's
+                // To, so the slider stays there when the animation ends and lets go of it.
                 PART_NSSlider.Value = dscaled;
             }
         }
@@ -166,6 +174,8 @@ namespace ZaldeNix
         {
             try
             {
+                // Unloaded drops the part, so a reload takes it back from the XAML.
+                PART_NSSlider = PART_NSSlider ?? (Slider)FindName("PART_NSSlider");
                 // Setup step if necessary (must be setup before initializing slider with value)
                 if (ValueStep > 0)
                 {
@@ -215,6 +225,10 @@ namespace ZaldeNix
             catch (COMException CE)
             {
                 Console.Out.WriteLine("Error ! Not supported settings: " + CE.Message);
+                if (s_NahimicSettings != null)
+                {
+                    s_NahimicSettings.SerializeOnWrite(true);
+                }
             }           
         }
 

@@ -98,6 +98,7 @@ namespace ZaldeNix
         private void NahimicSettingsBaseControl_Unloaded(object sender, RoutedEventArgs e)
         {
             UnsubscribeFromNSetting();
+            PART_NSVADOutputDeviceListBox.SelectionChanged -= NSVADOutputDeviceListBox_SelectionChanged;
         }
 
         public override void OnApplyTemplate ()

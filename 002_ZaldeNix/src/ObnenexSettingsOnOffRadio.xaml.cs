@@ -92,6 +92,8 @@ namespace ZaldeNix
     {
       try
       {
+        // Unloaded drops the part, so a reload takes it back from the XAML.
+        PART_NSRadio = PART_NSRadio ?? (RadioButton)FindName("PART_NSRadio");
         SubscribeToNSetting();
         // Serialization of writes is switched off while the initial state is applied and switched
         // back on only after State is set.
@@ -99,10 +101,16 @@ namespace ZaldeNix
         Boolean bValue = false;
 
         if (s_ObnenexSettings != null)
-          s_ObnenexSettings.GetBoolSetting(NSetting, out bValue);
+          if (NSetting == EObnenexSetting.VOICE_CLARITY_DEFAULT_DEVICE)
+            s_ObnenexSettings.GetVADAsDefaultDevice(out bValue);
+          else
+            s_ObnenexSettings.GetBoolSetting(NSetting, out bValue);
 
         PART_NSRadio.GroupName = GroupName;
         PART_NSRadio.IsChecked = bValue && !IsOffButton || !bValue && IsOffButton;
+        // The XAML wires the handlers too; they are removed first so each runs once.
+        PART_NSRadio.Checked -= NSRadioButton_Checked;
+        PART_NSRadio.Unchecked -= NSRadioButton_Unchecked;
         PART_NSRadio.Checked += NSRadioButton_Checked;
         PART_NSRadio.Unchecked += NSRadioButton_Unchecked;
         PART_NSRadio.Content = Label;
@@ -113,6 +121,8 @@ namespace ZaldeNix
       catch (System.Runtime.InteropServices.COMException ex)
       {
         Console.Out.WriteLine("Error ! Not supported settings: " + ex.Message);
+        if (s_ObnenexSettings != null)
+          s_ObnenexSettings.SerializeOnWrite(true);
       }
     }
 

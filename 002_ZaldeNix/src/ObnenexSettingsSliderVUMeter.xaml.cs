@@ -42,6 +42,8 @@ namespace ZaldeNix
 
     private static DispatcherTimer vumeterTimer = new DispatcherTimer();
     private static int instanceCounter = 0;
+    // Set once this instance is counted in instanceCounter, so Unloaded takes back only its own.
+    private bool isCounted = false;
 
     // define events
 
@@ -140,8 +142,11 @@ namespace ZaldeNix
       animation.From = PART_NSSlider.Value;
       animation.To = nNScaled;
       animation.Duration = new Duration(TimeSpan.FromMilliseconds(80));
+      // The animation lets go at the end, and the local value keeps the slider there.
+      animation.FillBehavior = FillBehavior.Stop;
       animation.Completed += (_param1, _param2) => { IsBlind = IsMuted = false; };
       PART_NSSlider.BeginAnimation(Slider.ValueProperty, animation);
+      PART_NSSlider.Value = nNScaled;
     }
 
     // (*) initialization occurs here
@@ -150,6 +155,9 @@ namespace ZaldeNix
     {
       try
       {
+        // Unloaded drops the part, so a reload takes it back from the XAML.
+        PART_NSSlider = PART_NSSlider ?? (SliderLevel)FindName("PART_NSSlider");
+
         // subscribing to notifications
 
         SubscribeToNSetting();
@@ -213,6 +221,7 @@ namespace ZaldeNix
             s_ObnenexSettings.SetBoolSetting(EObnenexSetting.ACTIVATE_VOICE_CLARITY, true);
           }
           instanceCounter++;
+          isCounted = true;
         }
 
       }
@@ -232,11 +241,15 @@ namespace ZaldeNix
         // compare equal.
         vumeterTimer.Tick -= new EventHandler(UpdateVumeter);
 
-        instanceCounter--;
-        if (instanceCounter == 0)
+        if (isCounted)
         {
-          vumeterTimer.Stop();
-          s_ObnenexSettings.SetBoolSetting(EObnenexSetting.ACTIVATE_VOICE_CLARITY, false);
+          isCounted = false;
+          instanceCounter--;
+          if (instanceCounter == 0)
+          {
+            vumeterTimer.Stop();
+            s_ObnenexSettings.SetBoolSetting(EObnenexSetting.ACTIVATE_VOICE_CLARITY, false);
+          }
         }
       }
 
