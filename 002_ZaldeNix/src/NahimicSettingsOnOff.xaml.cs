@@ -78,8 +78,8 @@ namespace ZaldeNix
                 INahimicSettingsCOMCtrlC_res IPCRes = NSetting == ENahimicSetting.VADSetVADAsDefaultDevice
                     ? s_NahimicSettings.GetVADAsDefaultDevice(out value)
                     : s_NahimicSettings.GetBoolSetting(NSetting, out value);
-                // The XAML already wires Checked and Unchecked, so a true value here raises
-                // NSCheckbox_Checked and is written back to the service.
+                // On the first load the XAML has wired Checked and Unchecked, so a true value here
+                // raises NSCheckbox_Checked and is written back to the service.
                 PART_NSCheckbox.IsChecked = value;
 
                 // Removed first so that each handler runs once per change.
