@@ -105,6 +105,7 @@ namespace ZaldeNix
         /// and not yet stopped.
         /// </summary>
         private static int numAudioPlay; 
+        private static readonly object numAudioPlayLock = new object();
         
         /// <summary>
         /// We can run tests with mulitple speaker models running at the same time.
@@ -254,7 +255,8 @@ namespace ZaldeNix
         /// </summary>
         private void audioStarted()
         {
-            numAudioPlay++;
+            lock (numAudioPlayLock)
+                numAudioPlay++;
             // NSSpeakerButton must be assigned before any playback starts, because it is
             // dereferenced here.
             NSSpeakerButton.IsPlaying = true;
@@ -268,8 +270,9 @@ namespace ZaldeNix
         {
             NSSpeakerButton.IsPlaying = false;
             // Extra stop events never drive the shared counter below zero.
-            if (numAudioPlay > 0)
-                numAudioPlay--;
+            lock (numAudioPlayLock)
+                if (numAudioPlay > 0)
+                    numAudioPlay--;
             
             if (0 == numAudioPlay)
             {

@@ -118,7 +118,7 @@ namespace ZaldeNix
             {
                 INahimicSettingsCOMCtrlC_res IPCRes = s_NahimicSettings.SetBoolSetting(NSetting, true);
                 // State and the Checked event follow only a successful write. A COMException
-                // leaves the box checked but State and listeners unchanged.
+                // puts the box back to State and leaves listeners unchanged.
                 State = true;
                 if (Checked != null)
                 {
@@ -128,6 +128,7 @@ namespace ZaldeNix
             catch (COMException CE)
             {
                 Console.Out.WriteLine("Error ! Not supported settings: " + CE.Message);
+                PART_NSCheckbox.IsChecked = State;
             }
         }
 
@@ -145,6 +146,7 @@ namespace ZaldeNix
             catch (COMException CE)
             {
                 Console.Out.WriteLine("Error ! Not supported settings: " + CE.Message);
+                PART_NSCheckbox.IsChecked = State;
             }
         }
 

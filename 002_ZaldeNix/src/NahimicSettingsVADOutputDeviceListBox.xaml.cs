@@ -85,8 +85,10 @@ namespace ZaldeNix
                 NSetting = ENahimicSetting.VADGetVADOutputDeviceId;
                 PART_NSVADOutputDeviceListBox.SelectionChanged += NSVADOutputDeviceListBox_SelectionChanged;
                 NSVADOutputDeviceList = new NahimicSettignsVADOutputDevicesList();
-                // The array must exist before the first update fills it.
-                INahimicSettingsCOMCtrlC_res IPCRes = s_NahimicSettings.CreateShortStringArrayInstance(ref s_bshstringArray);
+                // The array must exist before the first update fills it. It is created on the first
+                // load only, since a reload reuses it.
+                if (null == s_bshstringArray.aBString)
+                    s_NahimicSettings.CreateShortStringArrayInstance(ref s_bshstringArray);
                 updateFromNahimicSettings();
             }
             catch (COMException CE)
