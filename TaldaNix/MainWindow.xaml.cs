@@ -1306,9 +1306,9 @@ namespace TaldaNix
                 {
                     _micLoopback.Init();
                     _micLoopback.LoopbackStopped -= _micLoopback_LoopbackStopped;
-                    _micLoopback.LoppbackStarted -= _micLoopback_LoppbackStarted;
+                    _micLoopback.LoopbackStarted -= _micLoopback_LoopbackStarted;
                     _micLoopback.LoopbackStopped += _micLoopback_LoopbackStopped;
-                    _micLoopback.LoppbackStarted += _micLoopback_LoppbackStarted;
+                    _micLoopback.LoopbackStarted += _micLoopback_LoopbackStarted;
 
                     _micLoopback.Play();
 
@@ -1322,7 +1322,7 @@ namespace TaldaNix
             }
         }
 
-        private void _micLoopback_LoppbackStarted(object sender, EventArgs e)
+        private void _micLoopback_LoopbackStarted(object sender, EventArgs e)
         {
             // Posted to the dispatcher so the checkbox is touched only on the UI thread, whichever
             // thread raises the event.

@@ -15,7 +15,7 @@ namespace ZaldeNix
         private BufferedWaveProvider m_buffer;
         private WasapiOut m_output;
 
-        public event EventHandler LoppbackStarted;
+        public event EventHandler LoopbackStarted;
         public event EventHandler LoopbackStopped;
 
         public bool IsPlaying { get; private set; }
@@ -61,9 +61,9 @@ namespace ZaldeNix
             m_capture.StartRecording();
             m_output.Play();
             IsPlaying = true;
-            if (LoppbackStarted != null)
+            if (LoopbackStarted != null)
             {
-                LoppbackStarted(this, EventArgs.Empty);
+                LoopbackStarted(this, EventArgs.Empty);
             }
         }
 

@@ -30,7 +30,7 @@ namespace ZaldeNix
             NahimicSettingsDevice Device = (NahimicSettingsDevice) PART_NSListBox.SelectedItem;
             if (Device != null && s_NahimicSettingsDevices != null)
             {
-                s_NahimicSettingsDevices.SelectnahimicSettingsDevice(Device.m_iId);
+                s_NahimicSettingsDevices.SelectNahimicSettingsDevice(Device.m_iId);
             }
         }
 

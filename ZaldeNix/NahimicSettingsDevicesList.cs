@@ -24,7 +24,7 @@ namespace ZaldeNix
     /// </summary>
     public class NahimicSettingsDevicesList : System.Collections.Generic.List<NahimicSettingsDevice>
     {
-        public NahimicSettingsDevice m_SelectedNahimicSettignsDevice { get; private set; }
+        public NahimicSettingsDevice m_SelectedNahimicSettingsDevice { get; private set; }
 
         public NahimicSettingsDevicesList()
         {
@@ -41,7 +41,7 @@ namespace ZaldeNix
             }
         }
 
-        public void SelectnahimicSettingsDevice(int iId)
+        public void SelectNahimicSettingsDevice(int iId)
         {
             try
             {
@@ -49,7 +49,7 @@ namespace ZaldeNix
                 // Find runs only after SetNahimicDeviceId returns without throwing, so a rejected
                 // id leaves the previous selection unchanged. If no entry has this id, the
                 // selection becomes null.
-                m_SelectedNahimicSettignsDevice = Find(item => item.m_iId == iId);
+                m_SelectedNahimicSettingsDevice = Find(item => item.m_iId == iId);
             }
             catch (COMException exNGC)
             {
@@ -57,7 +57,7 @@ namespace ZaldeNix
             }
         }
 	}
-    public class NahimicSettignsVADOutputDevicesList : System.Collections.Generic.List<VADOutputDevice>
+    public class NahimicSettingsVADOutputDevicesList : System.Collections.Generic.List<VADOutputDevice>
     {
     };
 };

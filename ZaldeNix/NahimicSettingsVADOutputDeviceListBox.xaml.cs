@@ -9,7 +9,7 @@ namespace ZaldeNix
     [TemplatePart(Name = "PART_NSVADOutputDeviceListBox", Type = typeof(ListBox))]
     public partial class NahimicSettingsVADOutputDeviceListBox : NahimicSettingsBaseControl
     {
-        NahimicSettignsVADOutputDevicesList NSVADOutputDeviceList = null;
+        NahimicSettingsVADOutputDevicesList NSVADOutputDeviceList = null;
         /// <summary>
         /// Holds the names buffer from CreateShortStringArrayInstance. It is reused on every
         /// refresh and destroyed only in the finalizer.
@@ -84,7 +84,7 @@ namespace ZaldeNix
                 SubscribeToNSetting();
                 NSetting = ENahimicSetting.VADGetVADOutputDeviceId;
                 PART_NSVADOutputDeviceListBox.SelectionChanged += NSVADOutputDeviceListBox_SelectionChanged;
-                NSVADOutputDeviceList = new NahimicSettignsVADOutputDevicesList();
+                NSVADOutputDeviceList = new NahimicSettingsVADOutputDevicesList();
                 // The array must exist before the first update fills it. It is created on the first
                 // load only, since a reload reuses it.
                 if (null == s_bshstringArray.aBString)
