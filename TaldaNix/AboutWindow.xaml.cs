@@ -17,28 +17,28 @@ namespace TaldaNix
         {
             TextBlock linkText = new TextBlock();
             linkText.Margin = new Thickness( 10.0 , 20.0 , 10.0 , 30.0 );
-            Run getRun = new Run( "(C) 2013, Northwind Computer Inc" );
+            Run copyrightRun = new Run( "(C) 2013, Northwind Computer Inc" );
             Run linkRTKFS = new Run( "www.vendor.example" );
-            Run getDriver = new Run( "Cmedia Driver v" );
-            Run getUIversion = new Run( " Fabrikam UI v1.1.2" );
+            Run driverRun = new Run( "Cmedia Driver v" );
+            Run uiVersionRun = new Run( " Fabrikam UI v1.1.2" );
             Run DSPver = new Run( "DSP " );
-            Run getFWver = new Run( "FW  & Northwind information" );
+            Run fwVersionRun = new Run( "FW  & Northwind information" );
 
             // A Hyperlink in a plain Window does not navigate by itself; RunWebSite opens the
             // address instead.
             Hyperlink hyperLink = new Hyperlink( linkRTKFS );
             hyperLink.RequestNavigate += RunWebSite;
-            hyperLink.NavigateUri = new Uri( "http://www.vendor.example" ); ;
+            hyperLink.NavigateUri = new Uri( "http://www.vendor.example" );
 
-            linkText.Inlines.Add( getDriver );
+            linkText.Inlines.Add( driverRun );
             linkText.Inlines.Add( new Run( ", " ) );
-            linkText.Inlines.Add( getUIversion );
+            linkText.Inlines.Add( uiVersionRun );
             linkText.Inlines.Add( Environment.NewLine );
             linkText.Inlines.Add( DSPver );
             linkText.Inlines.Add( Environment.NewLine );
-            linkText.Inlines.Add( getFWver );
+            linkText.Inlines.Add( fwVersionRun );
             linkText.Inlines.Add( Environment.NewLine );
-            linkText.Inlines.Add( getRun );
+            linkText.Inlines.Add( copyrightRun );
             linkText.Inlines.Add( Environment.NewLine );
             linkText.Inlines.Add( hyperLink );
 

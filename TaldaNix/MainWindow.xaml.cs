@@ -506,10 +506,9 @@ namespace TaldaNix
                 if (null != renderDevice)
                 {
 
-                    bool bAvailable = true;
                     // Multichannel layouts are refused for headsets, line-level outputs and
                     // headphones. Stereo stays selectable for every device.
-                    bAvailable = renderDevice.Type != EAudioDeviceType.Headset
+                    bool bAvailable = renderDevice.Type != EAudioDeviceType.Headset
                         && renderDevice.Type != EAudioDeviceType.LineLevel
                         && renderDevice.Type != EAudioDeviceType.Headphones;
                     AudioConfig40.IsEnabled = bAvailable;
@@ -689,8 +688,6 @@ namespace TaldaNix
 
         private void RenderDeviceContextMenu_Opened(object sender, EventArgs e)
         {
-            ContextMenu contextMenu = (ContextMenu)sender;
-
             AudioDevice selectedAudioDevice = (AudioDevice)RenderDeviceListBox.SelectedItem;
 
             // The impedance entries are hidden by default and shown only for an active headphone
@@ -747,8 +744,6 @@ namespace TaldaNix
 
         private void CaptureDeviceContextMenu_Opened(object sender, EventArgs e)
         {
-            ContextMenu contextMenu = (ContextMenu)sender;
-
             AudioDevice selectedAudioDevice = (AudioDevice)CaptureDeviceListBox.SelectedItem;
 
             if (null != selectedAudioDevice && selectedAudioDevice.State == DeviceState.Active)

@@ -83,7 +83,7 @@ namespace TaldaNix
         {
             get
             {
-                WAVEFORMATEXTENSIBLE wAVEFORMATEXTENSIBLE = new WAVEFORMATEXTENSIBLE();
+                WAVEFORMATEXTENSIBLE format = new WAVEFORMATEXTENSIBLE();
 
                 PropertyStoreProperty propertyStoreProperty = _mmDevice.Properties[PropertyKeys.PKEY_AudioEngine_DeviceFormat];
                 if (propertyStoreProperty != null)
@@ -94,19 +94,19 @@ namespace TaldaNix
                     // The struct is a copy, so freeing the handle afterwards leaves the result
                     // intact.
                     GCHandle data_handle = GCHandle.Alloc(ProbeFormatData, GCHandleType.Pinned);
-                    wAVEFORMATEXTENSIBLE = (WAVEFORMATEXTENSIBLE)Marshal.PtrToStructure(
+                    format = (WAVEFORMATEXTENSIBLE)Marshal.PtrToStructure(
                         data_handle.AddrOfPinnedObject(), typeof(WAVEFORMATEXTENSIBLE));
                     data_handle.Free();
 
-                    return wAVEFORMATEXTENSIBLE;
+                    return format;
                 }
                 else
                 {
-                    wAVEFORMATEXTENSIBLE.nChannels = 2;
-                    wAVEFORMATEXTENSIBLE.wBitsPerSample = 16;
-                    wAVEFORMATEXTENSIBLE.nSamplesPerSec = 48000;
+                    format.nChannels = 2;
+                    format.wBitsPerSample = 16;
+                    format.nSamplesPerSec = 48000;
 
-                    return wAVEFORMATEXTENSIBLE;
+                    return format;
                 }
             }
         }
@@ -259,7 +259,7 @@ namespace TaldaNix
             try
             {
                 AudioDevice sObj = (AudioDevice)obj;
-                return this.ID == (obj as AudioDevice).ID;
+                return this.ID == sObj.ID;
             }
             catch
             { }

@@ -43,12 +43,9 @@ namespace ZaldeNix
                 NahimicSettingsBaseControl.s_NahimicSettings.GetFloatTraits(NSAudioChannelSetting, out nsSpeakerDefaultAngle, out nsSpeakerMinAngle, out nsSpeakerMaxAngle);
                 NahimicSettingsBaseControl.ReleaseNahimicSettings();
 
-                double mina = nsSpeakerMinAngle * (Math.PI / 180);
-                double maxa = nsSpeakerMaxAngle * (Math.PI / 180);
-                double defa = nsSpeakerDefaultAngle * (Math.PI / 180);
-                NSMinimumAngle = mina;
-                NSMaximumAngle = maxa;
-                NSDefaultAngle= defa;
+                NSMinimumAngle = nsSpeakerMinAngle * (Math.PI / 180);
+                NSMaximumAngle = nsSpeakerMaxAngle * (Math.PI / 180);
+                NSDefaultAngle = nsSpeakerDefaultAngle * (Math.PI / 180);
             }
         }
 

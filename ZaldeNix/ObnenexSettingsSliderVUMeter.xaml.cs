@@ -18,11 +18,11 @@ namespace ZaldeNix
   {
     // register dependency properties
 
-    public static readonly DependencyProperty MinProperty = DependencyProperty.Register("Minimum", typeof(double), typeof(ObnenexSettingsSliderVUMeter), new UIPropertyMetadata((double)0));
+    public static readonly DependencyProperty MinProperty = DependencyProperty.Register("Minimum", typeof(double), typeof(ObnenexSettingsSliderVUMeter), new UIPropertyMetadata(0.0));
     /// <summary>
     /// Minimum and Maximum both default to 0, which Loaded reads as "use the setting's own range".
     /// </summary>
-    public static readonly DependencyProperty MaxProperty = DependencyProperty.Register("Maximum", typeof(double), typeof(ObnenexSettingsSliderVUMeter), new UIPropertyMetadata((double)0));
+    public static readonly DependencyProperty MaxProperty = DependencyProperty.Register("Maximum", typeof(double), typeof(ObnenexSettingsSliderVUMeter), new UIPropertyMetadata(0.0));
     public static readonly DependencyProperty ValueProperty = DependencyProperty.Register("Value", typeof(double), typeof(ObnenexSettingsSliderVUMeter));
     public static readonly DependencyProperty OrientationProperty = DependencyProperty.Register("Orientation", typeof(Orientation), typeof(ObnenexSettingsSliderVUMeter));
     public static readonly DependencyProperty VUMeterNSettingProperty = DependencyProperty.Register("VUMeterNSetting", typeof(EObnenexSetting), typeof(ObnenexSettingsSliderVUMeter));
@@ -144,7 +144,7 @@ namespace ZaldeNix
       animation.Duration = new Duration(TimeSpan.FromMilliseconds(80));
       // The animation lets go at the end, and the local value keeps the slider there.
       animation.FillBehavior = FillBehavior.Stop;
-      animation.Completed += (_param1, _param2) => { IsBlind = IsMuted = false; };
+      animation.Completed += (s, args) => { IsBlind = IsMuted = false; };
       PART_NSSlider.BeginAnimation(Slider.ValueProperty, animation);
       PART_NSSlider.Value = nNScaled;
     }

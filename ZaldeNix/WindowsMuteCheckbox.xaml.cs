@@ -234,7 +234,7 @@ namespace ZaldeNix
         /// </summary>
         private void WMuteCheckbox_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            Thread Timer = new Thread(() =>
+            Thread resetBlindFlagThread = new Thread(() =>
             {
                 if(this != null)
                 {
@@ -246,7 +246,7 @@ namespace ZaldeNix
                 }
             });
 
-            Timer.Start();
+            resetBlindFlagThread.Start();
         }
 
         /// <summary>
@@ -259,7 +259,7 @@ namespace ZaldeNix
         {
             // A separate thread posts the update, so this callback returns without blocking on the
             // UI thread.
-            Thread Profile = new Thread(delegate()
+            Thread updateThread = new Thread(delegate()
             {
                 if(this != null)
                 {
@@ -282,8 +282,8 @@ namespace ZaldeNix
             });
             // Keeps the runtime from eagerly releasing COM objects this thread touched when it
             // ends.
-            Profile.DisableComObjectEagerCleanup();
-            Profile.Start();
+            updateThread.DisableComObjectEagerCleanup();
+            updateThread.Start();
         }
 
         public override void OnApplyTemplate()
